@@ -116,8 +116,7 @@ public class Spawner : MonoBehaviour
                     // also running unfinished game time out
                     string output = "";
                     foreach (Player user in players) {
-                        var conn = sm.Clients[user.id];
-                        if (!conn.IsValid()) { // if player exited, comment out cuz could be spectator
+                        if (sm.Clients.TryGetValue(user.id, out NetworkConnection conn) && conn.IsValid()) { // list only the players still connected
                             output += $"{user.name} had {user.ganks} ganks\n";
                             user.obj.Despawn();
                         }
