@@ -56,6 +56,8 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             var go = (GameObject)obj;
+            if (go.destroyed) return;
+            foreach (Component c in go.Components(true)) c.Call("OnDestroy");
             go.destroyed = true;
             go.scene?.objects.Remove(go);
         }
