@@ -71,7 +71,6 @@ public class Host
         return scene;
     }
 
-    // The player prefab: root > child > body, and the body's children.
     private static NetworkObject Player()
     {
         var root = new GameObject("Player");

@@ -1,4 +1,4 @@
-// A plain stand-in for FishNet: server and clients in one process, each peer's messages run by its NetworkManager.
+// A plain stand-in for FishNet: server and clients in one process.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +36,6 @@ namespace FishNet.Transporting
 
 namespace FishNet.Connection
 {
-    // The client's connection and the server's record of it, in one object.
     public class NetworkConnection
     {
         internal NetworkManager client, server;
@@ -178,7 +177,6 @@ namespace FishNet.Object
             server?.clones.Add(this);
         }
 
-        // Run in the client's frame: clones the server's object into its scene, paired component by component.
         internal void CloneInto(NetworkManager client)
         {
             NetworkObject clone = Instantiate(this);
@@ -197,7 +195,6 @@ namespace FishNet.Object
             foreach (NetworkObject c in clones) c.manager.inbox.Enqueue(() => Destroy(c.gameObject));
         }
 
-        // NetworkTransform's part: the owner's clone sends its position, the others take the server's.
         private void Update()
         {
             if (server == null) return;
@@ -222,7 +219,7 @@ namespace FishNet.Object
         public NetworkConnection LocalConnection => NetworkManager.ClientManager.Connection;
         public ServerManager ServerManager => NetworkManager.ServerManager;
 
-        // Called first by each woven [ServerRpc]: on a client's clone, queues the call for the server's and says so.
+        // Run first by each woven [ServerRpc]: a client's clone sends the call to the server's.
         internal bool RpcToServer(string method, object[] args)
         {
             server?.NetworkManager.inbox.Enqueue(() => server.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(server, args));
@@ -233,7 +230,6 @@ namespace FishNet.Object
 
 namespace FishNet.Object.Synchronizing
 {
-    // Set on the server; each client's clone shares it.
     public class SyncVar<T>
     {
         public T Value { get; set; }

@@ -8,7 +8,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine.SceneManagement
 {
-    // One running game: its objects, its keyboard, its cursor.
     public class Scene(string name)
     {
         public static Scene active;
@@ -62,7 +61,6 @@ namespace UnityEngine
             go.scene?.objects.Remove(go);
         }
 
-        // Clones into the active scene: public fields copied, references into the clone remapped.
         public static T Instantiate<T>(T original) where T : Object
         {
             var map = new Dictionary<Object, Object>();
@@ -132,7 +130,6 @@ namespace UnityEngine
         public override string name { get => go.name; set => go.name = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
 
-        // Unity calls these private methods by name.
         internal object Call(string method) =>
             GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
     }
@@ -258,7 +255,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // The controllers the ray meets, each a sphere of half its height round its position.
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction)
         {
             direction.Normalize();
@@ -277,7 +273,6 @@ namespace UnityEngine
         public float height = 2;
         public bool isGrounded { get; private set; }
 
-        // Lands on a box's top when it comes down onto it within its width and depth.
         public void Move(Vector3 motion)
         {
             Vector3 to = transform.position + motion;

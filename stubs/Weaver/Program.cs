@@ -1,5 +1,4 @@
-// Stand-in for FishNet's code generation: each [ServerRpc] method first runs
-// `if (RpcToServer("name", new object[] { args })) return;`.
+// Stand-in for FishNet's code generation: each [ServerRpc] method first calls RpcToServer.
 using System.Linq;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
