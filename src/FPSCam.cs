@@ -9,6 +9,7 @@ public class FPSCam : NetworkBehaviour
         base.OnStartClient();
         if (!base.IsOwner) {
             this.gameObject.SetActive(false);
+            return;
         }
 
         var camData = Camera.main.GetUniversalAdditionalCameraData();

@@ -42,6 +42,8 @@ public class PlayerMovement : NetworkBehaviour
                 NetworkObject nob = Instantiate(Spawner._player);
                 nob.transform.position = coords;
                 ServerManager.Spawn(nob,Owner,gameObject.scene);
+                int usIndex = Spawner.players.FindIndex(t => t.id == OwnerId);
+                Spawner.players[usIndex] = Spawner.players[usIndex] with { obj = nob };
             }
             return;
         }
@@ -104,8 +106,11 @@ public class PlayerMovement : NetworkBehaviour
     [ServerRpc]
     private void send(NetworkConnection conn,Vector3 pos, Vector3 rot)
     {
+        conn = Owner; // the server's own shooter and origin
+        pos = cam.transform.position;
         print("sent by " + conn.ClientId);
         RaycastHit[] hit = Physics.RaycastAll(pos, rot);
+        Array.Sort(hit, (a, b) => a.distance.CompareTo(b.distance)); // nearest first
         foreach (RaycastHit hitgo in hit)
         {
             print("not yet:"+hitgo.transform.gameObject.name);
@@ -123,6 +128,8 @@ public class PlayerMovement : NetworkBehaviour
                     NetworkObject nob2 = Instantiate(Spawner._player);
                     nob2.transform.position = coords;
                     ServerManager.Spawn(nob2,nob.Owner,gameObject.scene);
+                    int themIndex = Spawner.players.FindIndex(t => t.id == nob.OwnerId);
+                    Spawner.players[themIndex] = Spawner.players[themIndex] with { obj = nob2 };
 
                     int usIndex = Spawner.players.FindIndex(t => t.id == conn.ClientId);
                     Spawner.Player us = Spawner.players[usIndex];
@@ -131,6 +138,7 @@ public class PlayerMovement : NetworkBehaviour
 
                 }
             }
+            if (nob == null || nob.OwnerId != conn.ClientId) break; // the nearest other thing stops the shot
         }
 
     }

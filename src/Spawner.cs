@@ -87,9 +87,10 @@ public class Spawner : MonoBehaviour
         
         var i = 0;
         foreach (NetworkConnection conn in sm.Clients.Values) {
+            if (players.Exists(p => p.id == conn.ClientId)) { i++; continue; } // already spawned
             string name = NameAuth.CachedClientNames[conn.ClientId];
             NetworkObject nob = Instantiate(player);
-            nob.transform.position = spawns[i].position;
+            nob.transform.position = spawns[i % spawns.Length].position;
             sm.Spawn(nob,conn,gameObject.scene);
             players.Add(new Player {id = conn.ClientId, name = name, spec = false, ganks = 0, obj = nob});
             i++;

@@ -251,7 +251,7 @@ namespace UnityEngine
         public static Camera main => FindObjectsByType<Camera>().FirstOrDefault(c => c.gameObject.tag == "MainCamera");
     }
 
-    public struct RaycastHit { public Transform transform; }
+    public struct RaycastHit { public Transform transform; public float distance; }
 
     public static class Physics
     {
@@ -262,7 +262,7 @@ namespace UnityEngine
                 Vector3 to = cc.transform.position - origin;
                 float along = to.x * direction.x + to.y * direction.y + to.z * direction.z, r = cc.height / 2;
                 return to.magnitude >= r && along > 0 && to.magnitude * to.magnitude - along * along <= r * r;
-            }).Select(cc => new RaycastHit { transform = cc.transform }).ToArray();
+            }).Select(cc => new RaycastHit { transform = cc.transform, distance = (cc.transform.position - origin).magnitude }).ToArray();
         }
     }
 

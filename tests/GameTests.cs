@@ -10,7 +10,7 @@ using static UnityEngine.Object;
 
 public class GameTests
 {
-    private readonly Host host = new(false, "alice", "bob", "eve");
+    private readonly Host host = new(false, "alice", "bob", "eve", "dan", "fay", "gus");
 
     public GameTests()
     {
@@ -26,7 +26,7 @@ public class GameTests
         return output.ToString();
     }
 
-    private void Round() => Run("alice type alice; alice connect; bob type bob; bob connect; eve type eve; eve connect; wait 2; alice spawn; wait 3");
+    private void Round(string more = "") => Run("alice type alice; alice connect; bob type bob; bob connect; eve type eve; eve connect; " + more + "wait 2; alice spawn; wait 3");
 
     private T[] All<T>(string scene) where T : UnityEngine.Object
     {
@@ -65,12 +65,14 @@ public class GameTests
     public void SpawnStartsTheRoundForEveryConnectedPlayer()
     {
         Assert.Contains("[alice] Warning: Cannot request spawn", Run("alice spawn"));
-        Round();
+        Round("dan connect; fay connect; ");
         string screens = Run("alice show; bob show");
         Assert.Equal(2, Count(screens, @"panels: HUD\n(  .*\n){3}  cursor: Locked\n  player alice at \(0, 101, 0\).*\n  player bob at \(0, 101, 6\)"));
         foreach (string scene in new[] { "alice", "bob" }) {
             Assert.All(All<PlayerMovement>(scene), p => Assert.True(p.IsOwner == p.cam.activeSelf && p.IsOwner == (scene == NameAuth.CachedClientNames[p.OwnerId])));
         }
+        Run("gus connect; gus spawn; wait 3");
+        Assert.Equal(6, Spawner.players.Count);
     }
 
     [Fact]
@@ -92,13 +94,14 @@ public class GameTests
     public void ShootingGanksThePlayerInSight()
     {
         Round();
+        Body("eve", "eve").transform.position = new UnityEngine.Vector3(0, 101, 3);
         PlayerMovement bob = Body("server", "bob");
         Run("alice turn -90; alice press Mouse0; wait 2; alice turn 90");
         Assert.Same(bob, Body("server", "bob"));
 
-        Assert.Equal(2, Count(Run("alice press Mouse0; wait 2; alice show; bob show"), "Gank feed: bob was ganked by alice\n"));
-        Assert.NotSame(bob, Body("server", "bob"));
-        Assert.Matches(@"player bob at \([06], 101, [06]\)", Run("bob show"));
+        Assert.Equal(2, Count(Run("alice press Mouse0; wait 2; alice show; bob show"), "Gank feed: eve was ganked by alice\n"));
+        Assert.Same(bob, Body("server", "bob"));
+        Assert.Matches(@"player eve at \([06], 101, [06]\)", Run("bob show"));
         Assert.Equal(new[] { 1, 0, 0 }, Spawner.players.Select(p => p.ganks));
     }
 
@@ -150,5 +153,6 @@ public class GameTests
         string output = Run("wait 2; alice show; bob show");
         Assert.Equal(2, Count(output, @"Leaderboard: alice had 1 ganks \| bob had 0 ganks \| \(refresh \+ restart server to play again\)"));
         Assert.Contains("[bob] Music plays", output);
+        Assert.DoesNotContain("player bob", output);
     }
 }
