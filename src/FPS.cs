@@ -20,6 +20,6 @@ public class FPS : MonoBehaviour
     }
     private void Update()
     {
-        text.text = "FPS: " + Math.Round((double)count);
+        text.text = "FPS: " + Math.Round(count);
     }
 }

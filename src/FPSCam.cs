@@ -12,7 +12,6 @@ public class FPSCam : NetworkBehaviour
             return;
         }
 
-        var camData = Camera.main.GetUniversalAdditionalCameraData();
-        camData.cameraStack.Add(this.GetComponent<Camera>());
+        Camera.main.GetUniversalAdditionalCameraData().cameraStack.Add(this.GetComponent<Camera>());
     }
 }

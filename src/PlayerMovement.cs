@@ -79,8 +79,7 @@ public class PlayerMovement : NetworkBehaviour
         // so we need to transform the movement vector to the local space of the player so that its changed instead of world space
         // this also works with directions that arent straight
         if (formerH != x || formerV != y) { // only send walk if the walking state changed
-            bool w = movement.magnitude > 0;
-            sendWalk(w);
+            sendWalk(movement.magnitude > 0);
         }
         
         cc.Move(MoveSpeed * Time.deltaTime * transform.TransformDirection(movement));

@@ -101,8 +101,7 @@ public class Spawner : MonoBehaviour
     [Server]
     public static Transform getRandomTransform()
     {
-        int pos = new System.Random().Next(_spawns.Length);
-        return _spawns[pos];
+        return _spawns[new System.Random().Next(_spawns.Length)];
     }
 
     public void Update()
