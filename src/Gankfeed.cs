@@ -30,7 +30,7 @@ public class Gankfeed : MonoBehaviour
         text = GetComponent<TMP_Text>();
     }
 
-    private void NewKB(GankBroadcast d, Channel p)
+    private void NewKB(GankBroadcast d, Channel channel)
     {
         StartCoroutine(AddRemove(d.data));
     }

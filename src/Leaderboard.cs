@@ -30,7 +30,7 @@ public class Leaderboard : MonoBehaviour
         text = GetComponent<TMP_Text>();
     }
     
-    private void NewLB(LBBroadcast d, Channel a)
+    private void NewLB(LBBroadcast d, Channel channel)
     {
         text.text = d.data;
         asrc.Play();

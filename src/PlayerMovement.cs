@@ -58,7 +58,7 @@ public class PlayerMovement : NetworkBehaviour
         Debug.DrawRay(cam.transform.position, cam.transform.forward * 50f); // shoot line that shows where ur pointing
         if (Input.GetMouseButtonDown(0))
         {
-            send(LocalConnection,cam.transform.position, cam.transform.forward); // sends ray to server so can detect where u shot
+            sendShot(LocalConnection,cam.transform.position, cam.transform.forward); // sends ray to server so can detect where u shot
         }
 
         // Apply rotation to player so we face same way as camera
@@ -103,17 +103,17 @@ public class PlayerMovement : NetworkBehaviour
     }
     
     [ServerRpc]
-    private void send(NetworkConnection conn,Vector3 pos, Vector3 rot)
+    private void sendShot(NetworkConnection conn,Vector3 pos, Vector3 dir)
     {
         conn = Owner; // the server's own shooter and origin
         pos = cam.transform.position;
         print("sent by " + conn.ClientId);
-        RaycastHit[] hit = Physics.RaycastAll(pos, rot);
-        Array.Sort(hit, (a, b) => a.distance.CompareTo(b.distance)); // nearest first
-        foreach (RaycastHit hitgo in hit)
+        RaycastHit[] hits = Physics.RaycastAll(pos, dir);
+        Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance)); // nearest first
+        foreach (RaycastHit hit in hits)
         {
-            print("not yet:"+hitgo.transform.gameObject.name);
-            if (hitgo.transform.gameObject.TryGetComponent<NetworkObject>(out NetworkObject nob))
+            print("not yet:"+hit.transform.gameObject.name);
+            if (hit.transform.gameObject.TryGetComponent<NetworkObject>(out NetworkObject nob))
             {
                 if (nob.OwnerId != conn.ClientId)
                 {
