@@ -58,7 +58,7 @@ public class PlayerMovement : NetworkBehaviour
         Debug.DrawRay(cam.transform.position, cam.transform.forward * 50f); // shoot line that shows where ur pointing
         if (Input.GetMouseButtonDown(0))
         {
-            sendShot(LocalConnection,cam.transform.position, cam.transform.forward); // sends ray to server so can detect where u shot
+            sendShot(cam.transform.forward); // sends ray to server so can detect where u shot
         }
 
         // Apply rotation to player so we face same way as camera
@@ -103,10 +103,10 @@ public class PlayerMovement : NetworkBehaviour
     }
     
     [ServerRpc]
-    private void sendShot(NetworkConnection conn,Vector3 pos, Vector3 dir)
+    private void sendShot(Vector3 dir)
     {
-        conn = Owner; // the server's own shooter and origin
-        pos = cam.transform.position;
+        NetworkConnection conn = Owner; // the server's own shooter and origin
+        Vector3 pos = cam.transform.position;
         print("sent by " + conn.ClientId);
         RaycastHit[] hits = Physics.RaycastAll(pos, dir);
         Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance)); // nearest first

@@ -216,7 +216,6 @@ namespace FishNet.Object
         public bool IsServerOnlyInitialized => NetworkManager?.ServerManager != null;
         public NetworkConnection Owner => NetworkObject.Owner;
         public int OwnerId => NetworkObject.OwnerId;
-        public NetworkConnection LocalConnection => NetworkManager.ClientManager.Connection;
         public ServerManager ServerManager => NetworkManager.ServerManager;
 
         // Run first by each woven [ServerRpc]: a client's clone sends the call to the server's.
